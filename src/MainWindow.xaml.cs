@@ -40,7 +40,7 @@ namespace FhomeLauncher
                 try
                 {
                     StreamReader sr = new StreamReader("version.txt");
-                    localversion = sr.ReadLine().Trim();
+                    localversion = (sr.ReadLine() ?? localversion).Trim();
                     sr.Close();
                 }
                 catch (Exception ex)
@@ -91,11 +91,12 @@ namespace FhomeLauncher
                 }
                 catch (Exception ex)
                 {
+                    updateProgressBar.Value = 100.0;
                     return;
                 }
             }
 
-            versionlabel.Content = onlineversion;
+            versionlabel.Content = onlineversion.Length > 0 ? onlineversion : localversion;
             timelabel.Content = updatetime;
             updatetext.Text = updatecontent;
 
@@ -147,7 +148,15 @@ namespace FhomeLauncher
             }
 
             FastZip fz = new FastZip();
-            fz.ExtractZip(filepath, dirpath, "");
+            try
+            {
+                fz.ExtractZip(filepath, dirpath, "");
+            }
+            catch (Exception)
+            {
+                updateProgressBar.Value = 100.0;
+                return;
+            }
 
             if (onlineversion.Length > 0)
             {
